@@ -134,7 +134,7 @@ namespace KBiEntprServer
                 reply = Message.CreateMessage(request.Version, method.GetCustomAttribute<OperationContractAttribute>().ReplyAction,
                     new ResponseWriter(method, result, args));
             }
-            catch (FaultException ex)
+            catch (Exception ex)
             {
                 reply = Message.CreateMessage(request.Version, new FaultCode("Sender"), ex.Message,
                     "http://www.w3.org/2005/08/addressing/soap/fault");
