@@ -90,7 +90,11 @@ namespace KBiEntprBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the previous channel reference without closing it.
+            // The previous channel is aborted before it is replaced, so it is not left open.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKBiEntprWCF>(valueA, valueB).Channel;
         }
 
