@@ -18,7 +18,7 @@ namespace KBiEntprBD
     {
         /// <summary>
         /// Must be called before any other member. It builds the channel that every other member
-        /// uses through com.
+        /// uses through com. valueA is the server's host and valueB its port.
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
         Int32 ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
@@ -60,8 +60,8 @@ namespace KBiEntprBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_host = null;
+        private string g_port = null;
 
         public KBiEntpr()
         {
@@ -77,7 +77,7 @@ namespace KBiEntprBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin returns 0 on communication or timeout failure instead of throwing. On
             // that path this check does not stop the caller's retry.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -88,8 +88,8 @@ namespace KBiEntprBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             // The previous channel is aborted before it is replaced, so it is not left open.
             if (com != null)
             {
