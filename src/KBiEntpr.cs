@@ -125,7 +125,7 @@ namespace KBiEntprBD
                 throw new System.Runtime.InteropServices.COMException(Ex.Message);
             }
 
-            catch (CommunicationException Ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
 
@@ -140,7 +140,7 @@ namespace KBiEntprBD
                 }
 
             }
-            catch (TimeoutException Ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
 
@@ -204,7 +204,7 @@ namespace KBiEntprBD
                 throw new System.Runtime.InteropServices.COMException(Ex.Message);
             }
 
-            catch (CommunicationException Ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref varParams, ref OwnerData);
@@ -212,7 +212,7 @@ namespace KBiEntprBD
                 return result;
             }
 
-            catch (TimeoutException Ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref varParams, ref OwnerData);
@@ -253,7 +253,7 @@ namespace KBiEntprBD
                 throw new System.Runtime.InteropServices.COMException(Ex.Message);
             }
 
-            catch (CommunicationException Ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, varData);
@@ -281,7 +281,7 @@ namespace KBiEntprBD
             {
                 throw new System.Runtime.InteropServices.COMException(Ex.Message);
             }
-            catch (CommunicationException Ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -309,7 +309,7 @@ namespace KBiEntprBD
             {
                 throw new System.Runtime.InteropServices.COMException(Ex.Message);
             }
-            catch (CommunicationException Ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
 
@@ -337,7 +337,7 @@ namespace KBiEntprBD
             {
                 throw new System.Runtime.InteropServices.COMException(Ex.Message);
             }
-            catch (CommunicationException Ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -634,7 +634,7 @@ namespace KBiEntprBD
                 throw new System.Runtime.InteropServices.COMException(Ex.Message);
             }
 
-            catch (CommunicationException Ex)
+            catch (CommunicationException)
             {
                 // After reconnecting, the request is rebuilt from the original pDataIN and sent
                 // once more. pStError and pDataOUT come only from that second call.
@@ -649,7 +649,7 @@ namespace KBiEntprBD
                 return intResult2;
             }
 
-            catch (TimeoutException Ex)
+            catch (TimeoutException)
             {
 
                 InicializaServer();
