@@ -565,8 +565,7 @@ namespace KBiEntprBD
             try
             {
                 varpDataIN = ((object[])(pDataIN));
-                Int32 result = com.GenerarRMT(varpDataIN);
-                return result;
+                return com.GenerarRMT(varpDataIN);
             }
             catch (FaultException Ex)
             {
@@ -639,28 +638,20 @@ namespace KBiEntprBD
                 // After reconnecting, the request is rebuilt from the original pDataIN and sent
                 // once more. pStError and pDataOUT come only from that second call.
                 InicializaServer();
-                object[] varpDataIN2;
-                object[] varpDataOUT2;
-                Int32 intResult2;
-
-                varpDataIN2 = ((object[])(pDataIN));
-                intResult2 = com.EjecutarSQL(varpDataIN2, out varpDataOUT2, out pStError);
-                pDataOUT = varpDataOUT2;
-                return intResult2;
+                varpDataIN = ((object[])(pDataIN));
+                intResult = com.EjecutarSQL(varpDataIN, out varpDataOUT, out pStError);
+                pDataOUT = varpDataOUT;
+                return intResult;
             }
 
             catch (TimeoutException)
             {
 
                 InicializaServer();
-                object[] varpDataIN2;
-                object[] varpDataOUT2;
-                Int32 intResult2;
-
-                varpDataIN2 = ((object[])(pDataIN));
-                intResult2 = com.EjecutarSQL(varpDataIN2, out varpDataOUT2, out pStError);
-                pDataOUT = varpDataOUT2;
-                return intResult2;
+                varpDataIN = ((object[])(pDataIN));
+                intResult = com.EjecutarSQL(varpDataIN, out varpDataOUT, out pStError);
+                pDataOUT = varpDataOUT;
+                return intResult;
             }
             catch (Exception Ex)
             {
