@@ -159,44 +159,44 @@ namespace KBiEntprBD.Tests
         [Fact]
         public void Lost_sessions_are_recovered_by_replaying_the_login()
         {
-            var c = new KBiEntpr[8];
-            for (int i = 0; i < c.Length; i++)
+            var clients = new KBiEntpr[8];
+            for (int i = 0; i < clients.Length; i++)
             {
-                c[i] = Connect(IdleServer, i == 7 ? "" : "secreto");
+                clients[i] = Connect(IdleServer, i == 7 ? "" : "secreto");
             }
             Thread.Sleep(2500);
             object owner = null, parameters = DBNull.Value;
-            Assert.Equal(DBNull.Value, c[0].AS_ApplyUpdates("Idle", new object[] { new object[] { 1 } }, 0, out int errorCount, ref owner));
-            Assert.NotEmpty((object[])c[1].AS_GetRecords("Idle", -1, out int recsOut, 0, "", ref parameters, ref owner));
-            Assert.Equal(new object[] { "x" }, c[2].AS_DataRequest("Idle", new object[] { "x" }));
-            Assert.Contains("Idle", (string)c[3].AS_GetProviderNames());
-            Assert.Null(c[4].AS_GetParams("Idle", ref owner));
-            Assert.Equal(new object[] { 1 }, c[5].AS_RowRequest("Idle", 0, 0, ref owner));
-            Assert.Equal(0, c[6].EjecutarSQL(new object[] { "SELECT 1" }, out object data, out string error));
-            Assert.Equal("User and password are required", Assert.Throws<COMException>(() => c[7].AS_GetProviderNames()).Message);
+            Assert.Equal(DBNull.Value, clients[0].AS_ApplyUpdates("Idle", new object[] { new object[] { 1 } }, 0, out int errorCount, ref owner));
+            Assert.NotEmpty((object[])clients[1].AS_GetRecords("Idle", -1, out int recsOut, 0, "", ref parameters, ref owner));
+            Assert.Equal(new object[] { "x" }, clients[2].AS_DataRequest("Idle", new object[] { "x" }));
+            Assert.Contains("Idle", (string)clients[3].AS_GetProviderNames());
+            Assert.Null(clients[4].AS_GetParams("Idle", ref owner));
+            Assert.Equal(new object[] { 1 }, clients[5].AS_RowRequest("Idle", 0, 0, ref owner));
+            Assert.Equal(0, clients[6].EjecutarSQL(new object[] { "SELECT 1" }, out object data, out string error));
+            Assert.Equal("User and password are required", Assert.Throws<COMException>(() => clients[7].AS_GetProviderNames()).Message);
         }
 
         [Fact]
         public void Lost_sessions_are_reported_by_the_calls_that_do_not_retry()
         {
-            var c = new KBiEntpr[8];
-            for (int i = 0; i < c.Length; i++)
+            var clients = new KBiEntpr[8];
+            for (int i = 0; i < clients.Length; i++)
             {
-                c[i] = Connect(IdleServer);
+                clients[i] = Connect(IdleServer);
             }
             Thread.Sleep(2500);
             object owner = null, parameters = null, data;
-            Assert.DoesNotContain(Inactivity, Assert.Throws<COMException>(() => c[0].AS_Execute("Idle", "", ref parameters, ref owner)).Message);
-            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => c[1].Generic(new object[] { 1 }, out data)).Message);
-            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => c[2].BuscarFechaServidor()).Message);
-            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => c[3].ActualizarSalidas("NOM01")).Message);
-            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => c[4].BuscarPathProgramaArreglo(new object[] { "NOM01" }, "", "", "", out data)).Message);
-            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => c[5].GenerarRMT(new object[] { 1 })).Message);
-            Assert.StartsWith("System.ServiceModel.CommunicationException", Assert.Throws<COMException>(() => c[6].AsignaEmpresa(new object[] { 1 })).Message);
-            Assert.Equal(0, c[7].ProgramLogin(new object[] { "ana", "secreto" }, out data, out string error));
+            Assert.DoesNotContain(Inactivity, Assert.Throws<COMException>(() => clients[0].AS_Execute("Idle", "", ref parameters, ref owner)).Message);
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => clients[1].Generic(new object[] { 1 }, out data)).Message);
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => clients[2].BuscarFechaServidor()).Message);
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => clients[3].ActualizarSalidas("NOM01")).Message);
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => clients[4].BuscarPathProgramaArreglo(new object[] { "NOM01" }, "", "", "", out data)).Message);
+            Assert.Contains(Inactivity, Assert.Throws<COMException>(() => clients[5].GenerarRMT(new object[] { 1 })).Message);
+            Assert.StartsWith("System.ServiceModel.CommunicationException", Assert.Throws<COMException>(() => clients[6].AsignaEmpresa(new object[] { 1 })).Message);
+            Assert.Equal(0, clients[7].ProgramLogin(new object[] { "ana", "secreto" }, out data, out string error));
             Assert.Equal(0, data);
             Assert.NotEmpty(error);
-            foreach (KBiEntpr entpr in c)
+            foreach (KBiEntpr entpr in clients)
             {
                 entpr.Dispose();
             }
